@@ -1,0 +1,6 @@
+namespace MonoTorrent.Client.Messages.Standard
+{
+	public class NotInterestedMessage : PeerMessage
+	{
+	}
+}
