@@ -23,7 +23,7 @@ namespace MonoTorrent.Client
                 // The completion comparison is doubled so that, while it yields -1, 0 or 1, the
                 // connection-time term (at most 1) only decides ties. For example, a less complete
                 // a gives -2 + 1 = -1, so a still sorts first.
-                return (a.BitField.PercentComplete.CompareTo(b.BitField.PercentComplete) * 2) + Math.Sign(b.WhenConnected.CompareTo(a.WhenConnected));
+                return (a.BitField.PercentComplete.CompareTo(b.BitField.PercentComplete) * 2) + Math.Sign(a.WhenConnected.CompareTo(b.WhenConnected));
             });
         }
 

@@ -13,7 +13,7 @@ namespace MonoTorrent.Client
                              {
                 // Arguments are swapped relative to the base, so the most complete peers come
                 // first. The connection-time tie-break is unchanged.
-                return (b.BitField.PercentComplete.CompareTo(a.BitField.PercentComplete) * 2) + Math.Sign(b.WhenConnected.CompareTo(a.WhenConnected));
+                return (b.BitField.PercentComplete.CompareTo(a.BitField.PercentComplete) * 2) + Math.Sign(a.WhenConnected.CompareTo(b.WhenConnected));
             });
         }
 

@@ -90,6 +90,20 @@ namespace TorrentClient.Tests
 				Assert.Equal(i == choked, peers[i].AmChoking);
 		}
 
+		[Theory]
+		[InlineData("Default")]
+		[InlineData("Server")]
+		public void EquallyCompletePeersConnectedLongestAreUnchoked(string strategy)
+		{
+			TorrentManager manager = Setup.Manager(1);
+			List<PeerId> peers = SixteenInterestedPeers(manager);
+
+			new ChokeUnchokeManager(manager, Strategy(strategy)).TimePassed();
+
+			for (int i = 0; i < 16; i++)
+				Assert.Equal(i == 15, peers[i].AmChoking);
+		}
+
 		[Fact]
 		public void WithMoreThanFiftySeederHostsTheSeedingReviewOnlyChokesTheFirstPeer()
 		{
