@@ -8,7 +8,7 @@ namespace MonoTorrent.Client
 		/// <summary>
 		/// How long a request may stay unanswered before it counts as timed out.
 		/// </summary>
-		public static TimeSpan RequestTimeout = TimeSpan.FromMinutes(1);
+		public static TimeSpan RequestTimeout { get; set; } = TimeSpan.FromMinutes(1);
 
 		private DateTime requestTime;
 
