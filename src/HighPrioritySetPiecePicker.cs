@@ -72,11 +72,12 @@ namespace MonoTorrent.Client
 				return;
 
 			// Requests outside the new range are released without sending cancel messages to
-			// peers.
+			// peers, and their pieces are no longer tracked.
 			CancelWhere(delegate(Request req)
 			{
 				return req.Piece.Index < start || req.Piece.Index >= end;
 			}, false);
+			pieces.RemoveAll(p => p.Index < start || p.Index >= end);
 
 			// Pieces the original picker already has in progress are reused, so their requested
 			// blocks stay tracked.
@@ -186,8 +187,11 @@ namespace MonoTorrent.Client
 
 		public override bool IsInteresting(BitField bitfield)
 		{
-			// Any peer holding at least one piece is interesting, whatever we already have.
-			return !bitfield.AllFalse;
+			// A peer is interesting when it holds at least one piece we don't have yet.
+			for (int i = bitfield.FirstTrue(0, bitfield.Length); i != -1; i = bitfield.FirstTrue(i + 1, bitfield.Length))
+				if (!_bitfield[i])
+					return true;
+			return false;
 		}
 
 		public override MessageBundle PickPiece(PeerId id, BitField peerBitfield, List<PeerId> otherPeers, int count, int startIndex, int endIndex)

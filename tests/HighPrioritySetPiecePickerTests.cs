@@ -36,9 +36,11 @@ namespace TorrentClient.Tests
 			Assert.Same(original.ExportActiveRequests()[0], picker.ExportActiveRequests()[0]);
 			Assert.Equal(1, picker.CurrentRequestCount());
 
+			Piece first = original.ExportActiveRequests()[0];
 			original.SetHighPriorityRange(2, 3, manager.Torrent, original);
 			Assert.Equal(0, original.CurrentRequestCount());
-			Assert.Null(original.ExportActiveRequests()[0][0].RequestedOff);
+			Assert.Null(first[0].RequestedOff);
+			Assert.Equal(new[] { 2 }, original.ExportActiveRequests().ConvertAll(p => p.Index));
 		}
 
 		[Fact]
