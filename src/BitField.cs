@@ -22,11 +22,6 @@ namespace MonoTorrent.Common
 			get { return bits.Length; }
 		}
 
-		public bool AllFalse
-		{
-			get { return FirstTrue(0, bits.Length) == -1; }
-		}
-
 		public bool AllTrue
 		{
 			get { return Array.IndexOf(bits, false) == -1; }
