@@ -138,8 +138,7 @@ namespace MonoTorrent.Client
 
 		public override void CancelTimedOutRequests()
 		{
-			Predicate<Request> isTimedOut = TimedOut;
-			CancelWhere(isTimedOut, false);
+			CancelWhere(TimedOut, false);
 		}
 
 		public override RequestMessage ContinueExistingRequest(PeerId peer)
@@ -269,17 +268,16 @@ namespace MonoTorrent.Client
 
 		private bool AlreadyRequested(Block block, PeerId id)
 		{
-			bool exists = requests.Exists(r => {
+			return requests.Exists(r => {
 				if (r.Piece.Index == block.PieceIndex)
 				{
 					if (r.Piece[r.BlockIndex].StartOffset == block.StartOffset)
 					{
-						return r.Peer == (id);
+						return r.Peer == id;
 					}
 				}
 				return false;
 			});
-			return exists;
 		}
 
 		public override void Reset()
