@@ -230,19 +230,19 @@ namespace MonoTorrent.Client
 						continue;
 
 					// What if a pending block is never picked for download? We need to move it back in queue periodically.
-					int item = requests.Count;
-					// item caps the passes at the starting request count. Each match is moved to
+					int stepsLeft = requests.Count;
+					// stepsLeft caps the passes at the starting request count. Each match is moved to
 					// the end and j-- revisits its slot, which would otherwise repeat forever.
-					for (int j = 0; j < requests.Count - 1 && item-- > 0; j++)
+					for (int j = 0; j < requests.Count - 1 && stepsLeft-- > 0; j++)
 					{
 						if (requests[j].Piece.Index != p.Index)
 							continue;
 
 						if (requests[j].Piece[requests[j].BlockIndex].StartOffset != p.Blocks[i].StartOffset)
 							continue;
-						Request rt = requests[j];
+						Request moved = requests[j];
 						requests.RemoveAt(j);
-						requests.Add(rt);
+						requests.Add(moved);
 						j--;
 					}
 
