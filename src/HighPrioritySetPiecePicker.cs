@@ -361,7 +361,7 @@ namespace MonoTorrent.Client
 			return false;
 		}
 
-		public override MonoTorrent.Common.BitField Bitfield
+		public override BitField Bitfield
 		{
 			get { return this._bitfield; }
 		}
